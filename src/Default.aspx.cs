@@ -263,17 +263,15 @@ namespace RRSClientWebApp
                 }
                 else
                 {
-                    // Each later assignment overwrites this one, so only the response body ends up
-                    // shown.
                     divResult.InnerText = string.Format("The request failed with status code: {0}", response.StatusCode);
 
                     // Print the headers - they include the request ID and the timestamp,
                     // which are useful for debugging the failure
-                    divResult.InnerText = response.Headers.ToString();
+                    divResult.InnerText += Environment.NewLine + response.Headers.ToString();
 
                     var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-                    divResult.InnerText = responseContent;
+                    divResult.InnerText += responseContent;
                 }
 
             }
