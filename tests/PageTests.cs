@@ -1,0 +1,61 @@
+// Drives the page over HTTP as its users do; the app and the stand-in of the service must be up (./start.sh dotnet test tests).
+using System.Net;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Xunit;
+
+public class PageTests
+{
+    const string PageUrl = "http://127.0.0.1:8088/Default.aspx";
+    static readonly HttpClient Client = new HttpClient();
+
+    [Fact]
+    public async Task OpeningThePageShowsTheAppNameAndOneTextboxPerColumn()
+    {
+        var page = await Client.GetStringAsync(PageUrl);
+
+        var appName = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config"))
+            .Descendants("add").First().Attribute("value")!.Value;
+        Assert.Contains($"<span id=\"lblAppName\">{appName}</span>", page);
+        var textboxes = Regex.Matches(page, "<input type=\"text\" name=\"([^\"]*)\"").Select(m => m.Groups[1].Value);
+        Assert.Equal(new[] { "Age", "HoursPerWeek", "Occupation" }, textboxes);
+    }
+
+    [Fact]
+    public async Task SubmittingShowsTheScoreComputedFromTheValues()
+    {
+        var result = await Submit("39", "40.5", "Clerk");
+
+        Assert.StartsWith("Result: {\"Id\":\"score00001\",", result);
+        Assert.Contains("\"FeatureVector\":{\"Age\":\"39\",\"HoursPerWeek\":\"40.5\",\"Occupation\":\"Clerk\"}", result);
+        Assert.Contains("\"Score\":79.5", result);
+    }
+
+    [Fact]
+    public async Task ARefusedRequestShowsTheStatusHeadersAndErrorBody()
+    {
+        var result = await Submit("", "40.5", "Clerk");
+
+        Assert.StartsWith("The request failed with status code: BadRequest", result);
+        Assert.Contains("Date: ", result);
+        Assert.EndsWith("{\"error\":{\"code\":\"BadRequest\",\"message\":\"Column Age must be a number\"}}", result);
+    }
+
+    // Posts the page's form back, with its hidden fields, and returns the text of divResult.
+    static async Task<string> Submit(string age, string hoursPerWeek, string occupation)
+    {
+        var page = await Client.GetStringAsync(PageUrl);
+        string Hidden(string name) => Regex.Match(page, $"id=\"{name}\" value=\"([^\"]*)\"").Groups[1].Value;
+        var form = new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["__VIEWSTATE"] = Hidden("__VIEWSTATE"),
+            ["__EVENTVALIDATION"] = Hidden("__EVENTVALIDATION"),
+            ["Age"] = age,
+            ["HoursPerWeek"] = hoursPerWeek,
+            ["Occupation"] = occupation,
+            ["btnSubmit"] = "Submit",
+        });
+        var reply = await (await Client.PostAsync(PageUrl, form)).Content.ReadAsStringAsync();
+        return WebUtility.HtmlDecode(Regex.Match(reply, "<div id=\"divResult\">(.*?)</div>", RegexOptions.Singleline).Groups[1].Value);
+    }
+}
