@@ -9,7 +9,7 @@ dotnet build stubs -v q -nologo
 mkdir -p obj
 
 # The port and the key match the service URL and the API key in src/Web.config.
-dotnet stubs/bin/Debug/net10.0/RrsStub.dll 8089 local-stand-in-key Age:Double HoursPerWeek:Double Occupation:String &
+dotnet stubs/bin/Debug/net10.0/RrsStub.dll 8089 local-stand-in-key Age:Double "Hours per week:Double" Occupation:String &
 fastcgi-mono-server4 /applications=/:"$PWD/src" /socket=tcp:127.0.0.1:9088 &
 nginx -p "$PWD/" -c nginx.conf -e stderr &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT

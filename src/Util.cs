@@ -103,8 +103,7 @@ namespace RRSClientWebApp
                         //Get just the parameter name section (remove anything after type i.e. <float>,<double> )
                         var paramName = lineArray[1].Split(endOfText, StringSplitOptions.RemoveEmptyEntries)[0];
 
-                        // Strips quotes and every character other than ASCII letters, digits and
-                        // hyphens, e.g. "\"Age\"" becomes Age.
+                        // Strips the quotes around the name, e.g. "\"Age\"" becomes Age.
                         paramName = RemoveSpecialCharacters(paramName);
 
                         //add to a CSV string of columns
@@ -139,9 +138,8 @@ namespace RRSClientWebApp
         /// <returns>string minus special characters</returns>
         public static string RemoveSpecialCharacters(string input)
         {
-            // The lookbehind alternative matches only empty positions after a quote, so it removes
-            // nothing beyond what the first alternative removes.
-            var regEx = new Regex(@"(?:[^a-z0-9-]|(?<=['""]))",
+            // Only quotes and spaces at either end go: the name itself is the service's column name.
+            var regEx = new Regex(@"^[\s'""]+|[\s'""]+$",
                                     RegexOptions.IgnoreCase
                                   | RegexOptions.Compiled
                                   | RegexOptions.CultureInvariant);

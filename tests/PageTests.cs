@@ -18,7 +18,7 @@ public class PageTests
             .Descendants("add").First().Attribute("value")!.Value;
         Assert.Contains($"<span id=\"lblAppName\">{appName}</span>", page);
         var textboxes = Regex.Matches(page, "<input type=\"text\" name=\"([^\"]*)\"").Select(m => m.Groups[1].Value);
-        Assert.Equal(new[] { "Age", "HoursPerWeek", "Occupation" }, textboxes);
+        Assert.Equal(new[] { "Age", "Hours per week", "Occupation" }, textboxes);
     }
 
     [Fact]
@@ -27,7 +27,7 @@ public class PageTests
         var result = await Submit("39", "40.5", "Clerk");
 
         Assert.StartsWith("Result: {\"Id\":\"score00001\",", result);
-        Assert.Contains("\"FeatureVector\":{\"Age\":\"39\",\"HoursPerWeek\":\"40.5\",\"Occupation\":\"Clerk\"}", result);
+        Assert.Contains("\"FeatureVector\":{\"Age\":\"39\",\"Hours per week\":\"40.5\",\"Occupation\":\"Clerk\"}", result);
         Assert.Contains("\"Score\":79.5", result);
     }
 
@@ -51,7 +51,7 @@ public class PageTests
             ["__VIEWSTATE"] = Hidden("__VIEWSTATE"),
             ["__EVENTVALIDATION"] = Hidden("__EVENTVALIDATION"),
             ["Age"] = age,
-            ["HoursPerWeek"] = hoursPerWeek,
+            ["Hours per week"] = hoursPerWeek,
             ["Occupation"] = occupation,
             ["btnSubmit"] = "Submit",
         });
