@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -71,7 +72,17 @@ namespace RRSClientWebApp
 
 
             //get all columns names for Request-Response Service (RRS) rest end point
-            var columns = util.getColumnsListFromAPIUrl(restEndpointUrl);
+            string columns;
+            try
+            {
+                columns = util.getColumnsListFromAPIUrl(restEndpointUrl);
+            }
+            catch (WebException exc)
+            {
+                // No fields can be built: the reason is shown in their place
+                divResult.InnerText = exc.Message;
+                return;
+            }
 
 
 
@@ -85,8 +96,7 @@ namespace RRSClientWebApp
         //add columns supplied from the web service to the html form so they are dynamically produced
         private void AddColumnsToInputForm(string columnList)
         {
-            // An error message from the metadata lookup contains no comma and becomes a single
-            // oddly named field; an empty list still yields one field with an empty name.
+            // An empty list still yields one field with an empty name.
             var columnArray = columnList.Split(',');
 
             for (int i = 0; i < columnArray.Length; i++)

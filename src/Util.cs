@@ -76,9 +76,8 @@ namespace RRSClientWebApp
             }
             catch (Exception exc)
             {
-                // The error text is returned in place of the column list, so callers cannot tell
-                // it apart from a real list.
-                return "Failed to connect to REST API endpoint: " + exc.Message + ". Please check the URL";
+                // Thrown, not returned, so that callers never take the error text for a column list.
+                throw new WebException("Failed to connect to REST API endpoint: " + exc.Message + ". Please check the URL", exc);
             }
 
             // The response is never disposed directly; only the stream is closed through the

@@ -22,6 +22,28 @@ public class PageTests
     }
 
     [Fact]
+    public async Task WhenTheColumnsCantBeReadThePageShowsWhyInPlaceOfTheFields()
+    {
+        var config = Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config");
+        var original = File.ReadAllText(config);
+        try
+        {
+            // The app reloads a changed Web.config; the stand-in answers 404 for this metadata URL.
+            File.WriteAllText(config, original.Replace("/workspaces/", "/workspace/"));
+            const string reason = "<div id=\"divResult\">Failed to connect to REST API endpoint: ";
+            var page = await PageOnceItShows(reason);
+
+            Assert.Contains(reason, page);
+            Assert.DoesNotContain("<input type=\"text\"", page);
+        }
+        finally
+        {
+            File.WriteAllText(config, original);
+            await PageOnceItShows("<input type=\"text\"");
+        }
+    }
+
+    [Fact]
     public async Task SubmittingShowsTheScoreComputedFromTheValues()
     {
         var result = await Submit("39", "40.5", "Clerk");
@@ -39,6 +61,18 @@ public class PageTests
         Assert.StartsWith("The request failed with status code: BadRequest", result);
         Assert.Contains("Date: ", result);
         Assert.EndsWith("{\"error\":{\"code\":\"BadRequest\",\"message\":\"Column Age must be a number\"}}", result);
+    }
+
+    // Reads the page each second, for up to 30 s, until it holds the text; gives the last page read.
+    static async Task<string> PageOnceItShows(string text)
+    {
+        var page = "";
+        for (var tries = 0; tries < 30 && !page.Contains(text); tries++)
+        {
+            await Task.Delay(1000);
+            page = await Client.GetStringAsync(PageUrl);
+        }
+        return page;
     }
 
     // Posts the page's form back, with its hidden fields, and returns the text of divResult.
