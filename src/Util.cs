@@ -33,10 +33,10 @@ namespace RRSClientWebApp
 
 
         //Convert rest endpoint to odata $metadata endpoint
-        private string convertRestToOdata(string uri1)
+        private string convertRestToOdata(string restEndpointUrl)
         {
             //split string at forward slash delimter
-            var splitValues = uri1.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+            var splitValues = restEndpointUrl.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
 
             //reconstitute the rest url into an OData endpoint url (in the format of V2.5)
             string odataURL = splitValues[0] + "//" + splitValues[1] + "/odata/" + splitValues[2] + "/" + splitValues[3] + "/" + splitValues[4] + "/" + splitValues[5] + "/$metadata";
