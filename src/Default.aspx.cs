@@ -53,7 +53,7 @@ namespace RRSClientWebApp
 
             // App settings are read by position, so web.config must keep name, URL and API key in
             // that order.
-            string appName = WebConfigurationManager.AppSettings[0].ToString();
+            string appName = WebConfigurationManager.AppSettings[0];
 
 
             //the first app setting holds the application name, which tells apart several applications on the same domain
@@ -62,7 +62,7 @@ namespace RRSClientWebApp
             Util util = new Util();
 
             //read data from web.config file
-            webServicePostUrl = WebConfigurationManager.AppSettings[1].ToString();
+            webServicePostUrl = WebConfigurationManager.AppSettings[1];
 
 
             // The metadata lookup uses the URL as configured, before any /execute to /score
@@ -101,7 +101,7 @@ namespace RRSClientWebApp
 
             for (int i = 0; i < columnArray.Length; i++)
             {
-                AddControl(columnArray[i].ToString());
+                AddControl(columnArray[i]);
             }
         }
 
@@ -236,7 +236,7 @@ namespace RRSClientWebApp
         private async Task InvokeRequestResponseService(Dictionary<string, string> columnsDictionary)
         {
             //Get the API key (used for the web service)
-            var key = WebConfigurationManager.AppSettings[2].ToString();
+            var key = WebConfigurationManager.AppSettings[2];
 
 
             // A new client per call, disposed when the response has been handled.
