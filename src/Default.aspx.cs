@@ -65,17 +65,13 @@ namespace RRSClientWebApp
             webServicePostUrl = WebConfigurationManager.AppSettings[1];
 
 
+            //get all columns names for Request-Response Service (RRS) rest end point
             // The metadata lookup uses the URL as configured, before any /execute to /score
             // rewrite.
-            string restEndpointUrl = webServicePostUrl;
-
-
-
-            //get all columns names for Request-Response Service (RRS) rest end point
             string columns;
             try
             {
-                columns = util.getColumnsListFromAPIUrl(restEndpointUrl);
+                columns = util.getColumnsListFromAPIUrl(webServicePostUrl);
             }
             catch (WebException exc)
             {
@@ -167,11 +163,8 @@ namespace RRSClientWebApp
             int pos = webServicePostUrl.IndexOf("/execute");
             if (pos > 0)
             {
-                // Length - (Length - pos) equals pos, so this keeps everything before /execute,
-                // e.g. ".../jobs/execute?x=1" becomes ".../jobs".
-                var trimmedURL = webServicePostUrl.Substring(0, webServicePostUrl.Length - (webServicePostUrl.Length - pos));
-
-                webServicePostUrl = trimmedURL +  "/score";
+                // Keeps everything before /execute, e.g. ".../jobs/execute?x=1" becomes ".../jobs/score".
+                webServicePostUrl = webServicePostUrl.Substring(0, pos) + "/score";
 
 
             }

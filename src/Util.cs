@@ -21,9 +21,7 @@ namespace RRSClientWebApp
             string odata = convertRestToOdata(restEndpointUrl);
 
             //use the OData URL to get the columns names
-            string colListString = getColumnListUsingOData(odata);
-
-            return colListString;
+            return getColumnListUsingOData(odata);
 
 
         }
