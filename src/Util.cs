@@ -104,7 +104,7 @@ namespace RRSClientWebApp
                         paramName = RemoveSpecialCharacters(paramName);
 
                         //add to a CSV string of columns
-                        if (first == true)
+                        if (first)
                         {
                             result += paramName;
                             first = false;
